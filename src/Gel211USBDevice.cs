@@ -151,8 +151,7 @@ namespace GEL211
 
             UsbRegDeviceList My_GEL211_USB_Devices = UsbDevice.AllDevices.FindAll(GEL211_UsbDeviceFinder);
 
-            // The loop does not stop at the first match. Each matching unit is passed to
-            // Open(serial), and the result reflects the last one tried.
+            // Each matching unit is passed to Open(serial) until one opens; the loop stops there.
             foreach (UsbRegistry gel211DeviceRegistry in My_GEL211_USB_Devices)
             {
                 if (gel211DeviceRegistry.Open(out Device))
@@ -164,6 +163,11 @@ namespace GEL211
                         // opens the unit again.
                         Device.Close();
                         result = Open(deviceSerial);
+                        if (result) break;
+                    }
+                    else
+                    {
+                        Device.Close();
                     }
                 }
             }
@@ -213,6 +217,7 @@ namespace GEL211
                         result = true;
                         break; 
                     }
+                    Device.Close();
                 }
             }
             return result;
@@ -231,12 +236,6 @@ namespace GEL211
                     RxLogUSBEndPoint.DataReceived -= OnRxLogEndPointData;
                     RxAppUSBEndPoint.DataReceivedEnabled = false;
                     RxAppUSBEndPoint.DataReceived -= OnRxAppEndPointData;
-
-                    // This disables the shared static notifier for every instance. After any
-                    // Close, no further connection events arrive until the notifier is enabled
-                    // again.
-                    UsbDeviceNotifier.Enabled = false; // Stop notifying events
-                    UsbDeviceNotifier.OnDeviceNotify -= OnDeviceNotifyEvent; // Detach the Hooker function
 
                     IUsbDevice wholeUsbDevice = gel211Device as IUsbDevice;
                     if (!ReferenceEquals(wholeUsbDevice, null))
