@@ -16,7 +16,7 @@ namespace GEL211
 
         /// <summary>
         /// Both handles are static, so every instance shares one opened unit. Opening through any
-        /// instance replaces the unit seen by all of them.
+        /// instance closes and replaces the unit seen by all of them.
         /// </summary>
         private static UsbDevice gel211Device;
         private static UsbRegistry gel211Registry;
@@ -113,14 +113,13 @@ namespace GEL211
               {
                   if((e.Device.IdVendor==GEL211_VID)&&(e.Device.IdProduct==GEL211_PID))
                   {
-                      // On a plug or unplug, stale handles are dropped only when the link is no
-                      // longer usable. This keeps IsOpen false until Open is called again. The
+                      // On a plug or unplug, stale handles are closed and dropped only when the link
+                      // is no longer usable. This keeps IsOpen false until Open is called again. The
                       // event is still raised for any unit with this VID/PID, including ones that
                       // are not the open unit.
                       if(!IsOpen) 
                       {
-                        gel211Device=null;
-                        gel211Registry=null;
+                        Close();
                       }
                       OnUSBConnectionChanged(e);
                   }
@@ -190,6 +189,7 @@ namespace GEL211
                     // the search there.
                     if ((Device.Info.ProductString==GEL211_ProductString)&&(Device.Info.SerialString==serial))
                     {
+                        Close();
                         gel211Device = Device;
                         gel211Registry = gel211DeviceRegistry;
                         IUsbDevice wholeUsbDevice = gel211Device as IUsbDevice;

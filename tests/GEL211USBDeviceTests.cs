@@ -85,6 +85,8 @@ namespace GEL211.Tests
             Assert.False(device.Open("no-such-serial"));
             Assert.True(device.Open("B"));
             Assert.Equal(new[] { "A" }, GEL211USBDevice.GEL211Devices);
+            Assert.True(device.Open("A"));
+            Assert.Equal(new[] { "B" }, GEL211USBDevice.GEL211Devices);
             Assert.True(device.Close());
             Assert.False(device.IsOpen);
             Assert.False(device.Close());
