@@ -129,8 +129,8 @@ namespace GEL211
 
         private void OnRxLogEndPointData(object sender, EndpointDataEventArgs e)
         {
-            // Each transfer is decoded separately with the ANSI code page. A reply can therefore
-            // arrive split across several RxLogData calls.
+            // Each transfer is decoded separately with Encoding.Default, UTF-8 on .NET. A reply can
+            // therefore arrive split across several RxLogData calls.
             OnRxLogData(Encoding.Default.GetString(e.Buffer, 0, e.Count));
         }
 
